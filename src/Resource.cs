@@ -1,0 +1,5 @@
+namespace Webview;
+
+public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+{
+}
