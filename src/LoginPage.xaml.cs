@@ -43,7 +43,7 @@ public partial class LoginPage : ContentPage
         {
             if (alx != "")
             {
-                DisplayAlert("Hata", alx.Replace("<br/>", Environment.NewLine).Replace(@"\u003Cbr/>", Environment.NewLine), "Tamam");
+                Dispatcher.Dispatch(() => DisplayAlert("Hata", alx.Replace("<br/>", Environment.NewLine).Replace(@"\u003Cbr/>", Environment.NewLine), "Tamam"));
             }
             string userr = Preferences.Get("USER", "");
             string passs = Preferences.Get("PASS", "");

@@ -34,7 +34,10 @@ public partial class MainPage : ContentPage
 
                 string[] split2 = Url.Split("param=");
                 if (split2.Length < 2)
+                {
+                    Wv.Source = Url;
                     return;
+                }
 
                 string androidId = Settings.Secure.GetString(mainActivity.ContentResolver, Settings.Secure.AndroidId);
 

@@ -1,0 +1,6 @@
+namespace Webview.Models;
+
+public class Project
+{
+    public int ID { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Webview.Services;
+
+public interface IErrorHandler
+{
+    void HandleError(Exception ex);
+}

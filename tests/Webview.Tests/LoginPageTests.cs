@@ -1,0 +1,153 @@
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using Android.Provider;
+using Microsoft.Maui.Storage;
+
+namespace Webview.Tests;
+
+public class LoginPageTests
+{
+    static Entry Field(Page page, string name) => page.FindByName<Entry>(name);
+
+    static Picker Institutions(LoginPage page)
+    {
+        var picker = page.FindByName<Picker>("pcker");
+        Phone.Until(() => picker.ItemsSource != null);
+        return picker;
+    }
+
+    static LoginPage Fill(string? password)
+    {
+        var page = Phone.Show(() => new LoginPage());
+        var picker = Institutions(page);
+        Phone.OnMain(() =>
+        {
+            Field(page, "ukodx").Text = "ali ";
+            Field(page, "pwx").Text = "1234";
+            Field(page, "mpwx").Text = password;
+            picker.SelectedIndex = 0;
+        });
+        return page;
+    }
+
+    static void Press(Page page, string text) =>
+        Phone.OnMain(() => ((IButton)page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text)).Clicked());
+
+    [Fact]
+    public void SavedLogin_FillsTheFieldsAndInstitution_OnlyWhenAllFourAreSaved()
+    {
+        var page = Phone.Show(() =>
+        {
+            Preferences.Set("USER", "ayse");
+            Preferences.Set("PASS", "s1");
+            Preferences.Set("WEB_PASS", "m1");
+            Preferences.Set("KURUM_KODU", "102");
+            return new LoginPage();
+        });
+        Assert.Equal(["ayse", "s1", "m1"], new[] { "ukodx", "pwx", "mpwx" }.Select(name => Field(page, name).Text));
+        Phone.Until(() => (Institutions(page).SelectedItem as KurumUrlVer)?.MBL_UYGULAMA_URL_LINK_ID == "102");
+
+        Preferences.Remove("WEB_PASS");
+        var empty = Phone.OnMain(() => new LoginPage());
+        Assert.All(new[] { "ukodx", "pwx", "mpwx" }, name => Assert.Null(Field(empty, name).Text));
+    }
+
+    [Fact]
+    public void InstitutionList_RefusedTokenAndFailedList_ShowTheirAlerts()
+    {
+        string original = File.ReadAllText(Phone.Data);
+        try
+        {
+            var shown = Phone.Watch();
+            var data = JsonNode.Parse(original)!;
+            data["Hesaplar"] = new JsonArray();
+            File.WriteAllText(Phone.Data, data.ToJsonString());
+            Phone.Show(() => new LoginPage());
+            Phone.Until(() => shown("Alert: Hata: Beklenmeyen bir hata oluştu:\nToken alma hatası: Token alma başarısız: BadRequest"));
+
+            data = JsonNode.Parse(original)!;
+            data["Kurumlar"] = new JsonArray();
+            File.WriteAllText(Phone.Data, data.ToJsonString());
+            Phone.Show(() => new LoginPage());
+            Phone.Until(() => shown("Alert: Hata: Kurum listesi alınamadı: Kurum bulunamadı."));
+        }
+        finally
+        {
+            File.WriteAllText(Phone.Data, original);
+        }
+    }
+
+    [Fact]
+    public async Task GetToken_GetsATokenThatTheListAccepts()
+    {
+        LoginPage.BirlikToken = "";
+        LoginPage.GetToken(true);
+        var list = await LoginPage.GetKurumListeAsync("");
+        Assert.Equal(("1", 2), (list.SONUC_KODU, list.SONUC_LISTE.Count));
+    }
+
+    [Fact]
+    public void EyeButtons_EachFlipsItsOwnFieldAndIcon()
+    {
+        var page = Phone.OnMain(() => new LoginPage());
+        void Click(string button) => Phone.OnMain(() => ((IButton)page.FindByName<ImageButton>(button)).Clicked());
+        string Icon(string button) => ((FileImageSource)page.FindByName<ImageButton>(button).Source).File;
+
+        Click("togglePwBtn");
+        Assert.Equal((false, "visibility.png", true, "eye.png"), (Field(page, "pwx").IsPassword, Icon("togglePwBtn"), Field(page, "mpwx").IsPassword, Icon("toggleMpPwBtn")));
+        Click("toggleMpPwBtn");
+        Click("togglePwBtn");
+        Assert.Equal((true, "eye.png", false, "visibility.png"), (Field(page, "pwx").IsPassword, Icon("togglePwBtn"), Field(page, "mpwx").IsPassword, Icon("toggleMpPwBtn")));
+    }
+
+    [Fact]
+    public void Login_SavesTheFieldsAndOpensTheInstitutionsLoginAddress()
+    {
+        Press(Fill("5678"), "Giriş Yap");
+        var web = (Android.Webkit.WebView)Assert.IsType<MainPage>(Phone.Window.Page).FindByName<MyWebView>("Wv").Handler!.PlatformView!;
+        Phone.Until(() => web.Url != null);
+        string[] url = web.Url!.Split("param=");
+        Assert.Equal("http://127.0.0.1:5090/HBYS_WEB/giris/KullaniciGirisMobile?", url[0]);
+        string androidId = Settings.Secure.GetString(Phone.Activity.ContentResolver, Settings.Secure.AndroidId)!;
+        Assert.Equal("u=ali&p=1234&wp=5678&kid=12&lat=&lon=&rtoken=" + androidId, Encoding.UTF8.GetString(Convert.FromBase64String(url[1])));
+        Assert.Equal(["ali", "1234", "5678", "101"], new[] { "USER", "PASS", "WEB_PASS", "KURUM_KODU" }.Select(key => Preferences.Get(key, "")));
+    }
+
+    [Fact]
+    public void Login_WithAnEmptyField_AlertsAndStays()
+    {
+        var shown = Phone.Watch();
+        var page = Fill(null);
+        Press(page, "Giriş Yap");
+        Phone.Until(() => shown("Alert: Hata: Lütfen Tüm Alanları Doldurunuz!"));
+        Assert.Same(page, Phone.Window.Page);
+    }
+
+    [Fact]
+    public void ForgotPassword_OpensTheInstitutionsPage_OnlyWithAnInstitutionChosen()
+    {
+        var page = Phone.Show(() => new LoginPage());
+        var picker = Institutions(page);
+        var label = page.GetVisualTreeDescendants().OfType<Label>().Single(l => l.Text == "Şifremi Unuttum");
+        var tap = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        void Tap() => Phone.OnMain(() => tap.Invoke(label.GestureRecognizers[0], [label, null]));
+
+        Phone.OnMain(() => picker.SelectedItem = null);
+        Tap();
+        Assert.Same(page, Phone.Window.Page);
+
+        Phone.OnMain(() => picker.SelectedIndex = 1);
+        Tap();
+        var web = (Android.Webkit.WebView)Assert.IsType<MainPage>(Phone.Window.Page).FindByName<MyWebView>("Wv").Handler!.PlatformView!;
+        Phone.Until(() => web.Url == "http://127.0.0.1:5091/HBYS_WEB/Giris/SifremiUnuttum");
+    }
+
+    [Fact]
+    public void WebError_IsAlertedWithItsLineBreaks()
+    {
+        var shown = Phone.Watch();
+        Phone.Show(() => new LoginPage("Kullanıcı bulunamadı<br/>Şifre hatalı\\u003Cbr/>Tekrar deneyin"));
+        Phone.Until(() => shown($"Alert: Hata: Kullanıcı bulunamadı{Environment.NewLine}Şifre hatalı{Environment.NewLine}Tekrar deneyin"));
+    }
+}
