@@ -167,9 +167,11 @@ namespace Android.Content
         public ContentResolver ContentResolver { get; } = new();
         public Res.Resources Resources { get; } = new();
 
-        public Java.IO.File GetExternalFilesDir(string? type) => new(Device.Dir(Path.Combine("sdcard/Android/data", PackageName, "files", type ?? "")));
+        public Java.IO.File GetExternalFilesDir(string? type) => External(Path.Combine("files", type ?? ""));
 
-        public Java.IO.File[] GetExternalCacheDirs() => [new(Device.Dir(Path.Combine("sdcard/Android/data", PackageName, "cache")))];
+        public Java.IO.File[] GetExternalCacheDirs() => [External("cache")];
+
+        Java.IO.File External(string path) => new(Device.Dir(Path.Combine("sdcard/Android/data", PackageName, path)));
 
         public Java.Lang.Object? GetSystemService(string name) => name == DownloadService ? Device.Downloads : null;
 

@@ -1,7 +1,6 @@
 // Stand-in for the AndroidX bindings (Activity Result API, AppCompat, Core's permissions and
 // FileProvider), Plugin.CurrentActivity, and the namespaces of CommunityToolkit.Maui that the
 // app names. Called members only.
-using System.Xml.Linq;
 using Device = Android.Device;
 using Android.App;
 using Android.Content;
@@ -83,7 +82,7 @@ namespace AndroidX.Core.Content
             var provider = Device.Manifest.Descendants("provider").SingleOrDefault(p => (string?)p.Attribute(Device.A + "authorities") == authority)
                 ?? throw new ArgumentException("Couldn't find meta-data for provider with authority " + authority);
             string paths = ((string)provider.Element("meta-data")!.Attribute(Device.A + "resource")!).Replace("@xml/", "");
-            foreach (var root in XElement.Load(Path.Combine(AppContext.BaseDirectory, "Platforms", "Android", "Resources", "xml", paths + ".xml")).Elements())
+            foreach (var root in Device.AppFile(Path.Combine("Resources", "xml", paths + ".xml")).Elements())
             {
                 string folder = root.Name.LocalName switch
                 {

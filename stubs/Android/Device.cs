@@ -19,7 +19,7 @@ namespace Android
         public static ConcurrentQueue<(Activity From, Intent Intent, int RequestCode)> Started { get; } = [];
         public static HashSet<string> Granted { get; } = [];
         public static DownloadManager Downloads { get; } = new();
-        internal static XElement Manifest { get; } = XElement.Load(Path.Combine(AppContext.BaseDirectory, "Platforms", "Android", "AndroidManifest.xml"));
+        internal static XElement Manifest { get; } = AppFile("AndroidManifest.xml");
 
         public static void Boot(string folder)
         {
@@ -27,6 +27,9 @@ namespace Android
             // Android points TMPDIR at the app's own cache folder.
             Environment.SetEnvironmentVariable("TMPDIR", Dir("cache") + "/");
         }
+
+        // The app's Android files (manifest, resources) as the build copies them beside the app.
+        internal static XElement AppFile(string path) => XElement.Load(Path.Combine(AppContext.BaseDirectory, "Platforms", "Android", path));
 
         internal static string Dir(string path) => Directory.CreateDirectory(Path.Combine(Folder, path)).FullName;
 

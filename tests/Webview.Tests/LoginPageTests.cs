@@ -105,7 +105,7 @@ public class LoginPageTests
     public void Login_SavesTheFieldsAndOpensTheInstitutionsLoginAddress()
     {
         Press(Fill("5678"), "Giriş Yap");
-        var web = (Android.Webkit.WebView)Assert.IsType<MainPage>(Phone.Window.Page).FindByName<MyWebView>("Wv").Handler!.PlatformView!;
+        var web = Phone.WebView(Phone.Window.Page!);
         Phone.Until(() => web.Url != null);
         string[] url = web.Url!.Split("param=");
         Assert.Equal("http://127.0.0.1:5090/HBYS_WEB/giris/KullaniciGirisMobile?", url[0]);
@@ -139,7 +139,7 @@ public class LoginPageTests
 
         Phone.OnMain(() => picker.SelectedIndex = 1);
         Tap();
-        var web = (Android.Webkit.WebView)Assert.IsType<MainPage>(Phone.Window.Page).FindByName<MyWebView>("Wv").Handler!.PlatformView!;
+        var web = Phone.WebView(Phone.Window.Page!);
         Phone.Until(() => web.Url == "http://127.0.0.1:5091/HBYS_WEB/Giris/SifremiUnuttum");
     }
 

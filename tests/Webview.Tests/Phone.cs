@@ -40,8 +40,11 @@ public static class Phone
     public static (MainPage Page, Android.Webkit.WebView Web) Open(string url)
     {
         var page = Show(() => new MainPage(url));
-        return (page, (Android.Webkit.WebView)page.FindByName<MyWebView>("Wv").Handler!.PlatformView!);
+        return (page, WebView(page));
     }
+
+    public static Android.Webkit.WebView WebView(Page page) =>
+        (Android.Webkit.WebView)Assert.IsType<MainPage>(page).FindByName<MyWebView>("Wv").Handler!.PlatformView!;
 
     public static void Until(Func<bool> condition)
     {
