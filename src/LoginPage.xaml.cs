@@ -46,8 +46,8 @@ public partial class LoginPage : ContentPage
                 Dispatcher.Dispatch(() => DisplayAlert("Hata", alx.Replace("<br/>", Environment.NewLine).Replace(@"\u003Cbr/>", Environment.NewLine), "Tamam"));
             }
             string userr = Preferences.Get("USER", "");
-            string passs = Preferences.Get("PASS", "");
-            string webpassss = Preferences.Get("WEB_PASS", "");
+            string passs = SecureStorage.GetAsync("PASS").Result ?? "";
+            string webpassss = SecureStorage.GetAsync("WEB_PASS").Result ?? "";
             string kurumkodu = Preferences.Get("KURUM_KODU", "");
             if (userr != "" && passs != "" && webpassss != "" && kurumkodu != "")
             {
@@ -102,14 +102,14 @@ public partial class LoginPage : ContentPage
         _lockCheckUpdates = true;
         try
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             if (Device.RuntimePlatform == "Android")
             {
                 var appId = "YOUR_APP_ID";
                 var uri = new Uri("https://play.google.com/store/apps/details?id=" + appId + "&hl=en");
 
-                var webpageContent = await client.GetAsync(uri).ConfigureAwait(false);
+                using var webpageContent = await client.GetAsync(uri).ConfigureAwait(false);
 
                 var response = await webpageContent.Content.ReadAsStringAsync().ConfigureAwait(false);
                 var doc = new HtmlAgilityPack.HtmlDocument();
@@ -408,15 +408,17 @@ public partial class LoginPage : ContentPage
         if (ukodx.Text != null && pwx.Text != null && mpwx.Text != null && Kurum != null)
         {
             Preferences.Set("USER", ukodx.Text.Trim());
-            Preferences.Set("PASS", pwx.Text.Trim());
-            Preferences.Set("WEB_PASS", mpwx.Text.Trim());
+            await SecureStorage.SetAsync("PASS", pwx.Text.Trim());
+            await SecureStorage.SetAsync("WEB_PASS", mpwx.Text.Trim());
+            Preferences.Remove("PASS");
+            Preferences.Remove("WEB_PASS");
             Preferences.Set("KURUM_KODU", Kurum.MBL_UYGULAMA_URL_LINK_ID);
 
             string link = Kurum.KURUM_URL_DECODED.Split('&')[0];
             string kurumid = Kurum.KURUM_URL_DECODED.Split('&')[1].Replace("k=", "");
 
             string url = link + "/giris/KullaniciGirisMobile?param=";
-            string parametre = "u=" + ukodx.Text.Trim() + "&p=" + pwx.Text.Trim() + "&wp=" + mpwx.Text + "&kid=" + kurumid;
+            string parametre = "u=" + Uri.EscapeDataString(ukodx.Text.Trim()) + "&p=" + Uri.EscapeDataString(pwx.Text.Trim()) + "&wp=" + Uri.EscapeDataString(mpwx.Text) + "&kid=" + kurumid;
             url += parametre;
             MainPage main = new MainPage(url);
             Microsoft.Maui.Controls.Application.Current.Windows[0].Page = main;

@@ -143,7 +143,7 @@ namespace Webview
                 float imageHeight = options.OutHeight;
                 float imageWidth = options.OutWidth;
 
-                int inSampleSize = 4;
+                int inSampleSize = 1;
                 if (imageHeight > heigth || imageWidth > width)
                 {
                     if (imageWidth > imageHeight)
@@ -176,13 +176,11 @@ namespace Webview
                                         byte[] bytes = stream.ToArray();
                                         string sx = Convert.ToBase64String(bytes);
 
-                                        string tempDirectoryPath = System.IO.Path.GetTempPath();
-
                                         //Dispose of old image
-                                        if (Directory.Exists(tempDirectoryPath))
+                                        if (File.Exists(cachename))
                                         {
                                             
-                                            Directory.Delete(tempDirectoryPath, true);
+                                            File.Delete(cachename);
                                         }
                                     }
 
@@ -197,13 +195,15 @@ namespace Webview
                     }
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Android.Util.Log.Error("MainActivity", "Fotoğraf okunamadı: " + ex.Message);
                 }
 
 
             }
             GC.Collect();
+            resultCallbackvalue?.Invoke(requestCode, resultCode, intent);
             base.OnActivityResult(requestCode, resultCode, intent);
           
 
@@ -221,7 +221,9 @@ namespace Webview
         {
             base.OnCreate(savedInstanceState);
 
+#if DEBUG
             Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
 
             var window = this.Window;
 

@@ -29,7 +29,7 @@ public partial class MainPage : ContentPage
             if (Wv.Handler?.PlatformView is Android.Webkit.WebView nativeWebView &&
                 Platform.CurrentActivity is MainActivity mainActivity)
             {
-                nativeWebView.SetWebChromeClient(new MyWebChromeClient(mainActivity));
+                nativeWebView.SetWebChromeClient(new MyWebChromeClient(mainActivity, Url));
 
 
                 string[] split2 = Url.Split("param=");

@@ -21,6 +21,7 @@ public class MyDownloadListener : Java.Lang.Object, IDownloadListener
         var request = new DownloadManager.Request(Android.Net.Uri.Parse(url));
         request.SetMimeType(mimetype);
         request.AddRequestHeader("User-Agent", userAgent);
+        request.AddRequestHeader("Cookie", CookieManager.Instance.GetCookie(url));
         request.SetDescription("İndiriliyor...");
         request.SetTitle(URLUtil.GuessFileName(url, contentDisposition, mimetype));
         request.AllowScanningByMediaScanner(); // Galeri desteği

@@ -26,7 +26,7 @@ public class MyJSInterface : Java.Lang.Object
     {
 
 
-        string path = System.IO.Path.Combine(_context.GetExternalCacheDirs()[0].AbsolutePath, System.IO.Path.GetTempFileName());
+        string path = System.IO.Path.Combine(_context.GetExternalCacheDirs()[0].AbsolutePath, System.IO.Path.GetRandomFileName());
 
 
 

@@ -8,9 +8,10 @@ namespace Webview;
 public class MyWebChromeClient : WebChromeClient
 {
     private readonly MainActivity _activity;
+    private readonly string _url;
 
 
-    public MyWebChromeClient(MainActivity activity) { _activity = activity; }
+    public MyWebChromeClient(MainActivity activity, string url = null) { _activity = activity; _url = url; }
 
     string Base64Encode(string plainText)
     {
@@ -29,6 +30,7 @@ public class MyWebChromeClient : WebChromeClient
         Android.Webkit.WebView newWebView = new(view.Context);
         newWebView.Settings.JavaScriptEnabled = true;
         newWebView.SetWebViewClient(new MyWebViewClient());
+        new Android.App.AlertDialog.Builder(view.Context).SetView(newWebView).Show();
 
 
         // New WebView'yi hazırla   
@@ -118,6 +120,13 @@ public class MyWebChromeClient : WebChromeClient
     [TargetApi(Value = 21)]
     public override void OnPermissionRequest(PermissionRequest request)
     {
+        // Yalnızca kurumun kendi adresi izin alır
+        if (_url == null || request.Origin?.Host != new System.Uri(_url).Host)
+        {
+            request.Deny();
+            return;
+        }
+
         var webViewPermissions = request.GetResources();
 
         _activity.RunOnUiThread(() => request.Grant(webViewPermissions));

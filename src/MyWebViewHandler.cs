@@ -59,7 +59,9 @@ namespace Webview
 
                 var activity = view.Context as MainActivity;
 
+#if DEBUG
                 Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
 
 
 
@@ -78,7 +80,8 @@ namespace Webview
 
                 webSettings.CacheMode = CacheModes.Normal;
 
-                webSettings.SetAppCacheEnabled(true);
+                if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.Tiramisu)
+                    webSettings.SetAppCacheEnabled(true);
                 webSettings.DomStorageEnabled = true;
                 webSettings.JavaScriptCanOpenWindowsAutomatically = true;
                 webSettings.AllowUniversalAccessFromFileURLs = false;
@@ -110,6 +113,7 @@ namespace Webview
             }
             catch (Exception ex)
             {
+                Android.Util.Log.Error("MyWebViewHandler", "WebView ayarlanamadı: " + ex.Message);
             }
 
 

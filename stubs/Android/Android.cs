@@ -81,6 +81,7 @@ namespace Android.App
         public Context Context { get; } = context;
         public string? Title { get; private set; }
         public string? Message { get; private set; }
+        public Views.View? View { get; private set; }
         public bool IsShowing { get; private set; }
 
         public void SetTitle(string title) => Title = title;
@@ -96,7 +97,7 @@ namespace Android.App
         public void Show()
         {
             IsShowing = true;
-            Device.Show($"{GetType().Name}: {(Title == null ? "" : Title + ": ")}{Message}");
+            Device.Show($"{GetType().Name}: {(Title == null ? "" : Title + ": ")}{Message ?? View?.GetType().Name}");
         }
 
         public void Dismiss()
@@ -107,7 +108,22 @@ namespace Android.App
 
         public class Builder(Context context)
         {
-            public AlertDialog Create() => new(context);
+            Views.View? view;
+
+            public AlertDialog Create() => new(context) { View = view };
+
+            public Builder SetView(Views.View view)
+            {
+                this.view = view;
+                return this;
+            }
+
+            public AlertDialog Show()
+            {
+                var dialog = Create();
+                dialog.Show();
+                return dialog;
+            }
         }
     }
 
@@ -132,11 +148,11 @@ namespace Android.App
             public string? MimeType { get; private set; }
             public string? Title { get; private set; }
             public string? Destination { get; private set; }
-            public Dictionary<string, string?> Headers { get; } = [];
+            public Dictionary<string, string> Headers { get; } = [];
 
             public void SetMimeType(string? mimeType) => MimeType = mimeType;
 
-            public void AddRequestHeader(string header, string? value) => Headers[header] = value;
+            public void AddRequestHeader(string header, string? value) => Headers[header] = value ?? "";
 
             public void SetDescription(string description) { }
 
@@ -257,6 +273,8 @@ namespace Android.Net
 {
     public sealed class Uri(string uriString) : Java.Lang.Object
     {
+        public string? Host => System.Uri.TryCreate(uriString, UriKind.Absolute, out var uri) ? uri.Host : null;
+
         public static Uri Parse(string uriString) => new(uriString);
 
         public override string ToString() => uriString;
@@ -266,6 +284,17 @@ namespace Android.Net
 namespace Android.OS
 {
     public class Bundle : Java.Lang.Object { }
+
+    public enum BuildVersionCodes { Tiramisu = 33, UpsideDownCake = 34 }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            // Android 14, as the device's DeviceInfo tells.
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.UpsideDownCake;
+        }
+    }
 
     public static class Environment
     {

@@ -84,9 +84,8 @@ namespace AndroidX.Core.Content
             string paths = ((string)provider.Element("meta-data")!.Attribute(Device.A + "resource")!).Replace("@xml/", "");
             foreach (var root in Device.AppFile(Path.Combine("Resources", "xml", paths + ".xml")).Elements())
             {
-                string folder = root.Name.LocalName switch
+                string? folder = root.Name.LocalName switch
                 {
-                    "cache-path" => Path.GetTempPath(),
                     "external-cache-path" => context.GetExternalCacheDirs()[0].AbsolutePath,
                     "external-files-path" => context.GetExternalFilesDir(null).AbsolutePath,
                     _ => null,

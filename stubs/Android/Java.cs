@@ -13,6 +13,9 @@ namespace Java.Lang
         // Xamarin turns a managed array into a Java array where a Java object is expected.
         public static implicit operator Object(Object[] value) => new Android.Runtime.JavaArray(value);
     }
+
+    // What a binding throws when the device's Android lacks the Java method that it calls.
+    public class NoSuchMethodError(string message) : Exception(message) { }
 }
 
 namespace Java.IO

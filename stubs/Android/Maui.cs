@@ -1,6 +1,7 @@
 // Stand-in for MAUI's Android layer: MauiApplication and MauiAppCompatActivity, the main-thread
 // dispatcher on the looper, plain window and page handlers, alerts shown on the device, and the
-// Android implementations of Preferences, Launcher and DeviceInfo that MAUI's Android build has.
+// Android implementations of Preferences, SecureStorage, Launcher and DeviceInfo that MAUI's Android
+// build has.
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
@@ -38,6 +39,7 @@ namespace Microsoft.Maui
         {
             DispatcherProvider.SetCurrent(new LooperDispatcher());
             Install(typeof(Preferences), "SetDefault", new DevicePreferences());
+            Install(typeof(SecureStorage), "SetDefault", new DeviceSecureStorage());
             Install(typeof(Launcher), "SetDefault", new DeviceLauncher());
             Install(typeof(DeviceInfo), "SetCurrent", new AndroidDeviceInfo());
             DependencyService.Register<IFontNamedSizeService, AndroidFontNamedSizeService>();
@@ -157,6 +159,31 @@ namespace Microsoft.Maui
 
         public T Get<T>(string key, T defaultValue, string? sharedName = null) =>
             Load(sharedName).TryGetValue(key, out string? value) ? (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture) : defaultValue;
+    }
+
+    // Android keeps these in shared preferences of their own that its keystore encrypts; the keystore
+    // is the device's and isn't rebuilt, so the stand-in keeps them apart from the app's preferences.
+    sealed class DeviceSecureStorage : ISecureStorage
+    {
+        const string Name = "secure_storage";
+        readonly DevicePreferences store = new();
+
+        public Task<string?> GetAsync(string key) => Task.FromResult(store.Get<string?>(key, null, Name));
+
+        public Task SetAsync(string key, string value)
+        {
+            store.Set(key, value, Name);
+            return Task.CompletedTask;
+        }
+
+        public bool Remove(string key)
+        {
+            bool had = store.ContainsKey(key, Name);
+            store.Remove(key, Name);
+            return had;
+        }
+
+        public void RemoveAll() => throw new NotSupportedException();
     }
 
     // Opens an address in the phone's browser.

@@ -96,7 +96,12 @@ namespace Android.Webkit
         public bool LoadWithOverviewMode { get; set; }
         public CacheModes CacheMode { get; set; }
 
-        public void SetAppCacheEnabled(bool flag) { }
+        // Android 13 took this method out of WebSettings.
+        public void SetAppCacheEnabled(bool flag)
+        {
+            if (OS.Build.VERSION.SdkInt >= OS.BuildVersionCodes.Tiramisu)
+                throw new Java.Lang.NoSuchMethodError("no non-static method \"Landroid/webkit/WebSettings;.setAppCacheEnabled(Z)V\"");
+        }
 
         public void SetSupportZoom(bool support) => supportZoom = support;
 
@@ -132,18 +137,43 @@ namespace Android.Webkit
         }
     }
 
-    // What the page asks to use (camera, microphone).
-    public class PermissionRequest(string[] resources) : Java.Lang.Object
+    // What a page of an origin asks to use (camera, microphone).
+    public class PermissionRequest(Net.Uri origin, string[] resources) : Java.Lang.Object
     {
+        public Net.Uri Origin { get; } = origin;
         public string[]? Granted { get; private set; }
+        public bool Denied { get; private set; }
 
         public string[] GetResources() => resources;
+
+        public void Deny()
+        {
+            Denied = true;
+            Device.Show("WebView permission denied: " + Origin);
+        }
 
         public void Grant(string[] grantedResources)
         {
             Granted = grantedResources;
             Device.Show("WebView permission granted: " + string.Join(", ", grantedResources));
         }
+    }
+
+    // The WebView's cookies as the web sites set them, by host.
+    public sealed class CookieManager : Java.Lang.Object
+    {
+        readonly ConcurrentDictionary<string, ConcurrentDictionary<string, string>> hosts = [];
+
+        public static CookieManager Instance { get; } = new();
+
+        public void SetCookie(string url, string value)
+        {
+            string cookie = value.Split(';')[0].Trim();
+            hosts.GetOrAdd(new Uri(url).Host, _ => [])[cookie.Split('=')[0]] = cookie;
+        }
+
+        public string? GetCookie(string url) =>
+            hosts.TryGetValue(new Uri(url).Host, out var cookies) && !cookies.IsEmpty ? string.Join("; ", cookies.Values) : null;
     }
 
     public static class URLUtil

@@ -16,10 +16,11 @@ public class DeviceTests
     {
         var (_, web) = Phone.Open(Phone.Home);
         var shown = Phone.Watch();
+        CookieManager.Instance.SetCookie("http://127.0.0.1:5090/HBYS_WEB", "ASP.NET_SessionId=oturum7; path=/");
         web.DownloadListener!.OnDownloadStart("http://127.0.0.1:5090/HBYS_WEB/Rapor/Indir?id=7", "Mozilla/5.0", "attachment; filename=\"tahlil.pdf\"", "application/pdf", 1234);
         var request = Device.Downloads.Queue.Last();
-        Assert.Equal(("http://127.0.0.1:5090/HBYS_WEB/Rapor/Indir?id=7", "application/pdf", "Mozilla/5.0", "tahlil.pdf"),
-            (request.Uri.ToString(), request.MimeType, request.Headers["User-Agent"], request.Title));
+        Assert.Equal(("http://127.0.0.1:5090/HBYS_WEB/Rapor/Indir?id=7", "application/pdf", "Mozilla/5.0", "ASP.NET_SessionId=oturum7", "tahlil.pdf"),
+            (request.Uri.ToString(), request.MimeType, request.Headers["User-Agent"], request.Headers["Cookie"], request.Title));
         Assert.Equal(Path.Combine(Device.Folder, "sdcard", "Download", "tahlil.pdf"), request.Destination);
         Assert.True(shown("Toast: İndirme başladı..."));
     }
@@ -79,24 +80,30 @@ public class DeviceTests
     }
 
     [Fact]
-    public void JavaScriptCamera_ReadsThePhotoAndClearsTheTemporaryFolder()
+    public void JavaScriptCamera_ReadsThePhotoThenDeletesItAlone()
     {
         var (_, web) = Phone.Open(Phone.Home);
-        string temporary = Path.GetTempPath();
+        string other = Path.Combine(Path.GetTempPath(), "başka.tmp");
+        File.WriteAllText(other, "");
         ((MyJSInterface)web.JavascriptInterfaces["wx"]).CallCamera();
-        Assert.StartsWith("content://melvera.hbysmobil.fileprovider/cache/", Device.Started.Last().Intent.Extras[MediaStore.ExtraOutput].ToString());
-        Assert.StartsWith(temporary, MainActivity.cachename);
+        Assert.StartsWith("content://melvera.hbysmobil.fileprovider/external_cache/", Device.Started.Last().Intent.Extras[MediaStore.ExtraOutput].ToString());
+        Assert.StartsWith(Phone.Activity.GetExternalCacheDirs()[0].AbsolutePath, MainActivity.cachename);
 
         using (var photo = new SKBitmap(64, 48))
         using (var file = File.Create(MainActivity.cachename))
             photo.Encode(file, SKEncodedImageFormat.Jpeg, 90);
         Device.Finish(Result.Ok);
-        Phone.Until(() => !Directory.Exists(temporary));
-        Directory.CreateDirectory(temporary);
+        Phone.Until(() => !File.Exists(MainActivity.cachename));
+        Assert.True(File.Exists(other));
+
+        (int, Result)? answered = null;
+        Phone.Activity.StartActivity(new Intent(MediaStore.ActionImageCapture), 7, (code, result, _) => answered = (code, result));
+        Device.Finish(Result.Canceled);
+        Phone.Until(() => answered == (7, Result.Canceled));
     }
 
     [Fact]
-    public void ChromeClient_OpensNewWindowsShowsImagesAndGrantsThePage()
+    public void ChromeClient_OpensNewWindowsShowsImagesAndGrantsTheInstitutionsPage()
     {
         var (_, web) = Phone.Open(Phone.Home);
         var chrome = web.WebChromeClient!;
@@ -105,6 +112,7 @@ public class DeviceTests
         Assert.True(chrome.OnCreateWindow(web, false, true, new Message { Obj = transport }));
         Assert.True(transport.WebView!.Settings.JavaScriptEnabled);
         Assert.Equal("MyWebViewClient", transport.WebView.WebViewClient!.GetType().Name);
+        Assert.True(shown("AlertDialog: WebView"));
         Assert.True(shown("Message sent: WebViewTransport"));
 
         web.Settings.BlockNetworkImage = true;
@@ -112,7 +120,11 @@ public class DeviceTests
         Assert.False(web.Settings.BlockNetworkImage);
 
         Device.Granted.Remove(Android.Manifest.Permission.Camera);
-        var request = new PermissionRequest(["android.webkit.resource.VIDEO_CAPTURE"]);
+        var foreign = new PermissionRequest(Uri.Parse("http://reklam.example/"), ["android.webkit.resource.AUDIO_CAPTURE"]);
+        Phone.OnMain(() => chrome.OnPermissionRequest(foreign));
+        Assert.True(foreign.Denied && foreign.Granted == null);
+        Assert.False(shown("Permission request"));
+        var request = new PermissionRequest(Uri.Parse("http://127.0.0.1:5090/"), ["android.webkit.resource.VIDEO_CAPTURE"]);
         Phone.OnMain(() => chrome.OnPermissionRequest(request));
         Assert.Equal(["android.webkit.resource.VIDEO_CAPTURE"], request.Granted!);
         Assert.True(shown("Permission request: android.webkit.resource.VIDEO_CAPTURE, android.permission.CAMERA, android.permission.CAPTURE_VIDEO_OUTPUT"));

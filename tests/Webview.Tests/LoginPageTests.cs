@@ -40,15 +40,15 @@ public class LoginPageTests
         var page = Phone.Show(() =>
         {
             Preferences.Set("USER", "ayse");
-            Preferences.Set("PASS", "s1");
-            Preferences.Set("WEB_PASS", "m1");
+            SecureStorage.SetAsync("PASS", "s1").Wait();
+            SecureStorage.SetAsync("WEB_PASS", "m1").Wait();
             Preferences.Set("KURUM_KODU", "102");
             return new LoginPage();
         });
         Assert.Equal(["ayse", "s1", "m1"], new[] { "ukodx", "pwx", "mpwx" }.Select(name => Field(page, name).Text));
         Phone.Until(() => (Institutions(page).SelectedItem as KurumUrlVer)?.MBL_UYGULAMA_URL_LINK_ID == "102");
 
-        Preferences.Remove("WEB_PASS");
+        SecureStorage.Remove("WEB_PASS");
         var empty = Phone.OnMain(() => new LoginPage());
         Assert.All(new[] { "ukodx", "pwx", "mpwx" }, name => Assert.Null(Field(empty, name).Text));
     }
@@ -104,14 +104,16 @@ public class LoginPageTests
     [Fact]
     public void Login_SavesTheFieldsAndOpensTheInstitutionsLoginAddress()
     {
-        Press(Fill("5678"), "Giriş Yap");
+        Preferences.Set("PASS", "eski");
+        Press(Fill("56&7+8#"), "Giriş Yap");
         var web = Phone.WebView(Phone.Window.Page!);
         Phone.Until(() => web.Url != null);
         string[] url = web.Url!.Split("param=");
         Assert.Equal("http://127.0.0.1:5090/HBYS_WEB/giris/KullaniciGirisMobile?", url[0]);
         string androidId = Settings.Secure.GetString(Phone.Activity.ContentResolver, Settings.Secure.AndroidId)!;
-        Assert.Equal("u=ali&p=1234&wp=5678&kid=12&lat=&lon=&rtoken=" + androidId, Encoding.UTF8.GetString(Convert.FromBase64String(url[1])));
-        Assert.Equal(["ali", "1234", "5678", "101"], new[] { "USER", "PASS", "WEB_PASS", "KURUM_KODU" }.Select(key => Preferences.Get(key, "")));
+        Assert.Equal("u=ali&p=1234&wp=56%267%2B8%23&kid=12&lat=&lon=&rtoken=" + androidId, Encoding.UTF8.GetString(Convert.FromBase64String(url[1])));
+        Assert.Equal(["ali", "101", "", ""], new[] { "USER", "KURUM_KODU", "PASS", "WEB_PASS" }.Select(key => Preferences.Get(key, "")));
+        Assert.Equal(["1234", "56&7+8#"], new[] { "PASS", "WEB_PASS" }.Select(key => SecureStorage.GetAsync(key).Result));
     }
 
     [Fact]
