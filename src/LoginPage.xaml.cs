@@ -32,30 +32,30 @@ public partial class LoginPage : ContentPage
     public string installed;
     public string latest;
     private bool _lockCheckUpdates;
-    public List<KurumUrlVer> Kurumz { get; set; }
+    public List<KurumUrlVer> Kurumlar { get; set; }
 
     public Xamarin.Essentials.Location location { get; set; }
 
-    public LoginPage(string alx = "")
+    public LoginPage(string errorMessage = "")
     {
         InitializeComponent();
         try
         {
-            if (alx != "")
+            if (errorMessage != "")
             {
-                Dispatcher.Dispatch(() => DisplayAlert("Hata", alx.Replace("<br/>", Environment.NewLine).Replace(@"\u003Cbr/>", Environment.NewLine), "Tamam"));
+                Dispatcher.Dispatch(() => DisplayAlert("Hata", errorMessage.Replace("<br/>", Environment.NewLine).Replace(@"\u003Cbr/>", Environment.NewLine), "Tamam"));
             }
-            string userr = Preferences.Get("USER", "");
-            string passs = SecureStorage.GetAsync("PASS").Result ?? "";
-            string webpassss = SecureStorage.GetAsync("WEB_PASS").Result ?? "";
+            string user = Preferences.Get("USER", "");
+            string password = SecureStorage.GetAsync("PASS").Result ?? "";
+            string mobilePassword = SecureStorage.GetAsync("WEB_PASS").Result ?? "";
             string kurumkodu = Preferences.Get("KURUM_KODU", "");
-            if (userr != "" && passs != "" && webpassss != "" && kurumkodu != "")
+            if (user != "" && password != "" && mobilePassword != "" && kurumkodu != "")
             {
                 try
                 {
-                    ukodx.Text = userr;
-                    pwx.Text = passs;
-                    mpwx.Text = webpassss;
+                    userEntry.Text = user;
+                    passwordEntry.Text = password;
+                    mobilePasswordEntry.Text = mobilePassword;
                 }
                 catch (Exception ex)
                 {
@@ -80,14 +80,14 @@ public partial class LoginPage : ContentPage
     private void OnPasswordToggleClicked(object sender, EventArgs e)
     {
         isPasswordVisible = !isPasswordVisible;
-        pwx.IsPassword = !isPasswordVisible;
+        passwordEntry.IsPassword = !isPasswordVisible;
         togglePwBtn.Source = isPasswordVisible ? "visibility.png" : "eye.png";
     }
 
     private void OnMobilePasswordToggleClicked(object sender, EventArgs e)
     {
         isMobilePasswordVisible = !isMobilePasswordVisible;
-        mpwx.IsPassword = !isMobilePasswordVisible;
+        mobilePasswordEntry.IsPassword = !isMobilePasswordVisible;
         toggleMpPwBtn.Source = isMobilePasswordVisible ? "visibility.png" : "eye.png";
     }
 
@@ -245,13 +245,13 @@ public partial class LoginPage : ContentPage
             ApiResponse<KurumUrlVer> response = await GetKurumListeAsync("");
             if (response.SONUC_KODU == "1" && response.SONUC_LISTE != null)
             {
-                Kurumz = response.SONUC_LISTE;
-                pcker.ItemsSource = Kurumz;
+                Kurumlar = response.SONUC_LISTE;
+                kurumPicker.ItemsSource = Kurumlar;
 
                 // Kurum listesine göre dolgu yap
                 string kurumkodu = Preferences.Get("KURUM_KODU", "");
                 if (kurumkodu != "")
-                    pcker.SelectedItem = Kurumz.Where(a => a.MBL_UYGULAMA_URL_LINK_ID == kurumkodu).FirstOrDefault();
+                    kurumPicker.SelectedItem = Kurumlar.Where(a => a.MBL_UYGULAMA_URL_LINK_ID == kurumkodu).FirstOrDefault();
 
             }
             else
@@ -293,8 +293,8 @@ public partial class LoginPage : ContentPage
 
             if (kurumResponse.SONUC_KODU == "1" && kurumResponse.SONUC_LISTE != null && kurumResponse.SONUC_LISTE.Any())
             {
-                Kurumz = kurumResponse.SONUC_LISTE;
-                pcker.ItemsSource = Kurumz;
+                Kurumlar = kurumResponse.SONUC_LISTE;
+                kurumPicker.ItemsSource = Kurumlar;
                 await DisplayAlert("Uyarı", "Kurumlar picker'a yüklendi.", "Tamam");
             }
             else
@@ -337,13 +337,13 @@ public partial class LoginPage : ContentPage
 
             if (httpResponse.IsSuccessStatusCode)
             {
-                KurumUrlVerSonuc Konsonuc = JsonConvert.DeserializeObject<KurumUrlVerSonuc>(await httpResponse.Content.ReadAsStringAsync());
+                KurumUrlVerSonuc kurumSonuc = JsonConvert.DeserializeObject<KurumUrlVerSonuc>(await httpResponse.Content.ReadAsStringAsync());
 
                 response = new ApiResponse<KurumUrlVer>
                 {
-                    SONUC_KODU = Konsonuc?.SonucKod ?? "0",
-                    SONUC_MESAJI = Konsonuc?.SonucMsg ?? "Boş yanıt",
-                    SONUC_LISTE = Konsonuc?.SonucListe ?? new List<KurumUrlVer>()
+                    SONUC_KODU = kurumSonuc?.SonucKod ?? "0",
+                    SONUC_MESAJI = kurumSonuc?.SonucMsg ?? "Boş yanıt",
+                    SONUC_LISTE = kurumSonuc?.SonucListe ?? new List<KurumUrlVer>()
                 };
             }
             else
@@ -374,51 +374,51 @@ public partial class LoginPage : ContentPage
     }
 
 
-    private void TapGestureRecognizer_Tapped2(object sender, EventArgs e)
+    private void OnForgotPasswordTapped(object sender, EventArgs e)
     {
-        KurumUrlVer Kurum = new KurumUrlVer();
+        KurumUrlVer kurum = new KurumUrlVer();
         try
         {
-            Kurum = (KurumUrlVer)pcker.SelectedItem;
+            kurum = (KurumUrlVer)kurumPicker.SelectedItem;
         }
         catch
         {
 
         }
-        if (Kurum == null)
+        if (kurum == null)
             return;
-        string link = Kurum.KURUM_URL_DECODED.Split('&')[0];
+        string link = kurum.KURUM_URL_DECODED.Split('&')[0];
 
         string url = link + "/Giris/SifremiUnuttum";
         MainPage main = new MainPage(url);
         Microsoft.Maui.Controls.Application.Current.Windows[0].Page = main;
 
     }
-    private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+    private async void OnLoginClicked(object sender, EventArgs e)
     {
-        KurumUrlVer Kurum = new KurumUrlVer();
+        KurumUrlVer kurum = new KurumUrlVer();
         try
         {
-            Kurum = (KurumUrlVer)pcker.SelectedItem;
+            kurum = (KurumUrlVer)kurumPicker.SelectedItem;
         }
         catch
         {
 
         }
-        if (ukodx.Text != null && pwx.Text != null && mpwx.Text != null && Kurum != null)
+        if (userEntry.Text != null && passwordEntry.Text != null && mobilePasswordEntry.Text != null && kurum != null)
         {
-            Preferences.Set("USER", ukodx.Text.Trim());
-            await SecureStorage.SetAsync("PASS", pwx.Text.Trim());
-            await SecureStorage.SetAsync("WEB_PASS", mpwx.Text.Trim());
+            Preferences.Set("USER", userEntry.Text.Trim());
+            await SecureStorage.SetAsync("PASS", passwordEntry.Text.Trim());
+            await SecureStorage.SetAsync("WEB_PASS", mobilePasswordEntry.Text.Trim());
             Preferences.Remove("PASS");
             Preferences.Remove("WEB_PASS");
-            Preferences.Set("KURUM_KODU", Kurum.MBL_UYGULAMA_URL_LINK_ID);
+            Preferences.Set("KURUM_KODU", kurum.MBL_UYGULAMA_URL_LINK_ID);
 
-            string link = Kurum.KURUM_URL_DECODED.Split('&')[0];
-            string kurumid = Kurum.KURUM_URL_DECODED.Split('&')[1].Replace("k=", "");
+            string link = kurum.KURUM_URL_DECODED.Split('&')[0];
+            string kurumid = kurum.KURUM_URL_DECODED.Split('&')[1].Replace("k=", "");
 
             string url = link + "/giris/KullaniciGirisMobile?param=";
-            string parametre = "u=" + Uri.EscapeDataString(ukodx.Text.Trim()) + "&p=" + Uri.EscapeDataString(pwx.Text.Trim()) + "&wp=" + Uri.EscapeDataString(mpwx.Text) + "&kid=" + kurumid;
+            string parametre = "u=" + Uri.EscapeDataString(userEntry.Text.Trim()) + "&p=" + Uri.EscapeDataString(passwordEntry.Text.Trim()) + "&wp=" + Uri.EscapeDataString(mobilePasswordEntry.Text) + "&kid=" + kurumid;
             url += parametre;
             MainPage main = new MainPage(url);
             Microsoft.Maui.Controls.Application.Current.Windows[0].Page = main;

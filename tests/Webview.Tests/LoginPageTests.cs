@@ -12,7 +12,7 @@ public class LoginPageTests
 
     static Picker Institutions(LoginPage page)
     {
-        var picker = page.FindByName<Picker>("pcker");
+        var picker = page.FindByName<Picker>("kurumPicker");
         Phone.Until(() => picker.ItemsSource != null);
         return picker;
     }
@@ -23,9 +23,9 @@ public class LoginPageTests
         var picker = Institutions(page);
         Phone.OnMain(() =>
         {
-            Field(page, "ukodx").Text = "ali ";
-            Field(page, "pwx").Text = "1234";
-            Field(page, "mpwx").Text = password;
+            Field(page, "userEntry").Text = "ali ";
+            Field(page, "passwordEntry").Text = "1234";
+            Field(page, "mobilePasswordEntry").Text = password;
             picker.SelectedIndex = 0;
         });
         return page;
@@ -45,12 +45,12 @@ public class LoginPageTests
             Preferences.Set("KURUM_KODU", "102");
             return new LoginPage();
         });
-        Assert.Equal(["ayse", "s1", "m1"], new[] { "ukodx", "pwx", "mpwx" }.Select(name => Field(page, name).Text));
+        Assert.Equal(["ayse", "s1", "m1"], new[] { "userEntry", "passwordEntry", "mobilePasswordEntry" }.Select(name => Field(page, name).Text));
         Phone.Until(() => (Institutions(page).SelectedItem as KurumUrlVer)?.MBL_UYGULAMA_URL_LINK_ID == "102");
 
         SecureStorage.Remove("WEB_PASS");
         var empty = Phone.OnMain(() => new LoginPage());
-        Assert.All(new[] { "ukodx", "pwx", "mpwx" }, name => Assert.Null(Field(empty, name).Text));
+        Assert.All(new[] { "userEntry", "passwordEntry", "mobilePasswordEntry" }, name => Assert.Null(Field(empty, name).Text));
     }
 
     [Fact]
@@ -95,10 +95,10 @@ public class LoginPageTests
         string Icon(string button) => ((FileImageSource)page.FindByName<ImageButton>(button).Source).File;
 
         Click("togglePwBtn");
-        Assert.Equal((false, "visibility.png", true, "eye.png"), (Field(page, "pwx").IsPassword, Icon("togglePwBtn"), Field(page, "mpwx").IsPassword, Icon("toggleMpPwBtn")));
+        Assert.Equal((false, "visibility.png", true, "eye.png"), (Field(page, "passwordEntry").IsPassword, Icon("togglePwBtn"), Field(page, "mobilePasswordEntry").IsPassword, Icon("toggleMpPwBtn")));
         Click("toggleMpPwBtn");
         Click("togglePwBtn");
-        Assert.Equal((true, "eye.png", false, "visibility.png"), (Field(page, "pwx").IsPassword, Icon("togglePwBtn"), Field(page, "mpwx").IsPassword, Icon("toggleMpPwBtn")));
+        Assert.Equal((true, "eye.png", false, "visibility.png"), (Field(page, "passwordEntry").IsPassword, Icon("togglePwBtn"), Field(page, "mobilePasswordEntry").IsPassword, Icon("toggleMpPwBtn")));
     }
 
     [Fact]

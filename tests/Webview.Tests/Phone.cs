@@ -26,7 +26,7 @@ public static class Phone
         Environment.SetEnvironmentVariable("BIRLIK_API_PATH", "http://127.0.0.1:5181/MblKlinikMuhendislikBirlik");
         Activity = (MainActivity)Host.Program.Start(Path.Combine(Folder, "device"));
         StartPage = (LoginPage)Window.Page!;
-        Until(() => StartPage.Kurumz != null);
+        Until(() => StartPage.Kurumlar != null);
     }
 
     public static Window Window => Application.Current!.Windows[0];

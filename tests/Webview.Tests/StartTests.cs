@@ -10,7 +10,7 @@ public class StartTests
     [Fact]
     public void Start_ShowsLoginPageWithTheServersInstitutions()
     {
-        var picker = Phone.StartPage.FindByName<Picker>("pcker");
+        var picker = Phone.StartPage.FindByName<Picker>("kurumPicker");
         Phone.Until(() => picker.ItemsSource != null);
         Assert.Equal(["Aksaray Eğitim ve Araştırma Hastanesi", "Ortaköy Devlet Hastanesi"], ((List<KurumUrlVer>)picker.ItemsSource).Select(k => k.KURUM_ADI));
         Assert.True(Phone.Activity.Window.Flags.HasFlag(Android.Views.WindowManagerFlags.Fullscreen));
