@@ -61,10 +61,10 @@ namespace Webview
 
                     var selectedUris = new List<Android.Net.Uri>();
 
-                    // 2️⃣ OK dönmüş mü? (-1 = RESULT_OK)
-                    if (activityResult.ResultCode == -1)
+                    // 2️⃣ OK dönmüş mü?
+                    if (activityResult.ResultCode == (int)Result.Ok)
                     {
-                        // Any result code other than -1 leaves the list empty, so the page
+                        // Any result code other than Ok leaves the list empty, so the page
                         // receives null.
                         var intent = activityResult.Data;
 

@@ -51,8 +51,6 @@ namespace Webview
         public IValueCallback FilePathCallback;
         private Android.Net.Uri _savedCameraUri;
 
-        Action<int, Android.App.Result, Intent> resultCallbackvalue;
-
         public Android.Webkit.WebView PendingWebView { get; internal set; }
         public IValueCallback PendingFilePathCallback { get; internal set; }
         public WebChromeClient.FileChooserParams PendingFileChooserParams { get; internal set; }
@@ -130,9 +128,7 @@ namespace Webview
         {
             if (resultCode == Android.App.Result.Ok)
             {
-                string cachepath = cachename;
-
-                int heigth = Resources.DisplayMetrics.HeightPixels;
+                int height = Resources.DisplayMetrics.HeightPixels;
                 int width = Resources.DisplayMetrics.WidthPixels;
 
 
@@ -144,15 +140,15 @@ namespace Webview
                 float imageWidth = options.OutWidth;
 
                 int inSampleSize = 1;
-                if (imageHeight > heigth || imageWidth > width)
+                if (imageHeight > height || imageWidth > width)
                 {
                     if (imageWidth > imageHeight)
                     {
-                        inSampleSize = (int)Math.Round((float)imageHeight / (float)heigth);
+                        inSampleSize = (int)Math.Round(imageHeight / height);
                     }
                     else
                     {
-                        inSampleSize = (int)Math.Round((float)imageWidth / (float)width);
+                        inSampleSize = (int)Math.Round(imageWidth / width);
                     }
                 }
                 options.InSampleSize = inSampleSize;
@@ -163,18 +159,18 @@ namespace Webview
                 {
                     using (var fStream = new FileStream(cachename, FileMode.Open))
                     {
-                        using (var bitmap2 = Android.Graphics.BitmapFactory.DecodeStream(fStream, null, options))
+                        using (var bitmap = Android.Graphics.BitmapFactory.DecodeStream(fStream, null, options))
                         {
-                            if (bitmap2 != null)
+                            if (bitmap != null)
                             {
                                 try
                                 {
                                     
                                         using (var stream = new MemoryStream())
                                     {
-                                        bitmap2.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, stream);
+                                        bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, stream);
                                         byte[] bytes = stream.ToArray();
-                                        string sx = Convert.ToBase64String(bytes);
+                                        string base64Photo = Convert.ToBase64String(bytes);
 
                                         //Dispose of old image
                                         if (File.Exists(cachename))
@@ -203,7 +199,7 @@ namespace Webview
 
             }
             GC.Collect();
-            resultCallbackvalue?.Invoke(requestCode, resultCode, intent);
+            _resultCallbackValue?.Invoke(requestCode, resultCode, intent);
             base.OnActivityResult(requestCode, resultCode, intent);
           
 
@@ -212,7 +208,7 @@ namespace Webview
 
         public void StartActivity(Intent intent, int requestCode, Action<int, Android.App.Result, Intent> resultCallback)
         {
-            resultCallbackvalue = resultCallback;
+            _resultCallbackValue = resultCallback;
             StartActivityForResult(intent, requestCode);
         }
 
