@@ -73,8 +73,7 @@ public partial class LoginPage : ContentPage
     }
     private string Base64Encode(string plainText)
     {
-        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
-        return System.Convert.ToBase64String(plainTextBytes);
+        return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(plainText));
     }
 
     private void OnPasswordToggleClicked(object sender, EventArgs e)
@@ -118,7 +117,7 @@ public partial class LoginPage : ContentPage
                 dynamic metaTags = JsonConvert.DeserializeObject(
                      doc.DocumentNode.Descendants().Where(
                          n => n.Name == "script" && n.InnerText.Contains("PEGI 3")
-                     ).ToArray().Last().InnerText.Replace("AF_initDataCallback(", "").Replace(");", "").ToString()
+                     ).ToArray().Last().InnerText.Replace("AF_initDataCallback(", "").Replace(");", "")
                 );
 
                 int counter = 0;
@@ -239,7 +238,7 @@ public partial class LoginPage : ContentPage
         try
         {
             // 1. Token al
-            object tokenResult = await GetTokenAsync(true);
+            await GetTokenAsync(true);
 
             // 2. Kurum listesi al
             ApiResponse<KurumUrlVer> response = await GetKurumListeAsync("");

@@ -32,8 +32,8 @@ public partial class MainPage : ContentPage
                 nativeWebView.SetWebChromeClient(new MyWebChromeClient(mainActivity, Url));
 
 
-                string[] split2 = Url.Split("param=");
-                if (split2.Length < 2)
+                string[] parts = Url.Split("param=");
+                if (parts.Length < 2)
                 {
                     Wv.Source = Url;
                     return;
@@ -41,9 +41,7 @@ public partial class MainPage : ContentPage
 
                 string androidId = Settings.Secure.GetString(mainActivity.ContentResolver, Settings.Secure.AndroidId);
 
-                string Urlx = split2[0] + "param=" + Base64Encode(split2[1] + "&lat=" + Preferences.Get("LANGX", "") + "&lon=" + Preferences.Get("LONGX", "") + "&rtoken=" + androidId);
-
-                Wv.Source = Urlx;
+                Wv.Source = parts[0] + "param=" + Base64Encode(parts[1] + "&lat=" + Preferences.Get("LANGX", "") + "&lon=" + Preferences.Get("LONGX", "") + "&rtoken=" + androidId);
             }
 
         };
@@ -136,10 +134,10 @@ public partial class MainPage : ContentPage
             {
                 await Task.Delay(1500);
 
-                string iresult = await GetTextFromDivAsync("");
-                if (iresult.Contains("Giriş") || iresult.Contains("Hata") || iresult.Contains("Kullanıcı") || iresult.Contains("Şifre"))
+                string warning = await GetTextFromDivAsync("");
+                if (warning.Contains("Giriş") || warning.Contains("Hata") || warning.Contains("Kullanıcı") || warning.Contains("Şifre"))
                 { 
-                    Application.Current.MainPage = new LoginPage(iresult);
+                    Application.Current.MainPage = new LoginPage(warning);
                     return;
                 }
             }
@@ -189,7 +187,7 @@ public partial class MainPage : ContentPage
 
 
                
-                var result = await Wv.EvaluateJavaScriptAsync(js);
+                await Wv.EvaluateJavaScriptAsync(js);
             }
             catch (Exception ex)
             {
@@ -231,19 +229,19 @@ public partial class MainPage : ContentPage
 
                 return;
             }
-            var k = e.Url.Split("/");
+            var segments = e.Url.Split("/");
             if ((e.Url.Contains("Index") && (e.Url.Contains("Giris"))) || ( e.Url.Contains("index") && (e.Url.Contains("Giris") ) || ( e.Url.Contains("index") && (e.Url.Contains("giris"))))
-                || (k[k.Length - 1]== "Giris" && k[k.Length-2]=="HBYS_WEB"))
+                || (segments[segments.Length - 1]== "Giris" && segments[segments.Length-2]=="HBYS_WEB"))
             {
                 try
                 {
                     await Task.Delay(1500);
 
-                    var f = new LoginPage("");
+                    var loginPage = new LoginPage("");
                    
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Application.Current.MainPage = f;
+                        Application.Current.MainPage = loginPage;
                     });
 
                 }

@@ -15,9 +15,7 @@ public class MyWebChromeClient : WebChromeClient
 
     string Base64Encode(string plainText)
     {
-        var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
-        string base64String = System.Convert.ToBase64String(plainTextBytes);
-        return base64String;
+        return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(plainText));
     }
 
 
@@ -62,11 +60,7 @@ public class MyWebChromeClient : WebChromeClient
         Java.IO.File storageDir = _activity.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures);
 
         // Geçici ama geçerli bir JPEG oluştur
-        var image = Java.IO.File.CreateTempFile(imageFileName, ".jpg", storageDir);
-
-
-
-        return image;
+        return Java.IO.File.CreateTempFile(imageFileName, ".jpg", storageDir);
     }
 
 
@@ -140,17 +134,17 @@ public class MyWebChromeClient : WebChromeClient
 
         if (camerapermissiongranted == 0)
         {
-            Android.App.AlertDialog dialog1 = new Android.App.AlertDialog.Builder(_activity).Create();
-            dialog1.SetTitle("Uyarı");
-            dialog1.SetMessage("Kameranın devreye girmesi için uygulama kapanacaktır.Onaylıyor musunuz?");
-            dialog1.SetIcon(Android.Resource.Drawable.AlertLightFrame);
-            dialog1.SetButton("Tamam", (c, ev) =>
+            Android.App.AlertDialog dialog = new Android.App.AlertDialog.Builder(_activity).Create();
+            dialog.SetTitle("Uyarı");
+            dialog.SetMessage("Kameranın devreye girmesi için uygulama kapanacaktır.Onaylıyor musunuz?");
+            dialog.SetIcon(Android.Resource.Drawable.AlertLightFrame);
+            dialog.SetButton("Tamam", (c, ev) =>
             {
 
                 Process.GetCurrentProcess().Kill();
 
             });
-            dialog1.Show();
+            dialog.Show();
         }
 
 
