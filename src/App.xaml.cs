@@ -50,7 +50,7 @@ namespace Webview
             {
                 try
                 {
-                    // 1️⃣ Tür kontrolü
+                    // Tür kontrolü
                     var activityResult = result.JavaCast<ActivityResult>();
 
                     if (_activity.FilePathCallback == null)
@@ -61,14 +61,14 @@ namespace Webview
 
                     var selectedUris = new List<Android.Net.Uri>();
 
-                    // 2️⃣ OK dönmüş mü?
+                    // OK dönmüş mü?
                     if (activityResult.ResultCode == (int)Result.Ok)
                     {
                         // Any result code other than Ok leaves the list empty, so the page
                         // receives null.
                         var intent = activityResult.Data;
 
-                        // 🔹 1. ClipData varsa çoklu seçim
+                        // ClipData varsa çoklu seçim
                         if (intent?.ClipData != null)
                         {
                             var clipData = intent.ClipData;
@@ -81,13 +81,13 @@ namespace Webview
                                     selectedUris.Add(uri);
                             }
                         }
-                        // 🔹 2. Tek dosya
+                        // Tek dosya
                         else if (intent?.Data != null)
                         {
                             selectedUris.Add(intent.Data);
                         }
 
-                        // 🔹 3. Kamera ile çekim
+                        // Kamera ile çekim
                         if (selectedUris.Count == 0)
                         {
                             // The camera photo URI is used only when the result carried no URI, so
@@ -98,7 +98,7 @@ namespace Webview
                         }
                     }
 
-                    // 3️⃣ UI thread'e dön ve FilePathCallback çağır
+                    // UI thread'e dön ve FilePathCallback çağır
                     _activity.RunOnUiThread(() =>
                     {
                         if (selectedUris.Count > 0)

@@ -237,10 +237,10 @@ public partial class LoginPage : ContentPage
 
         try
         {
-            // 1. Token al
+            // Token al
             await GetTokenAsync(true);
 
-            // 2. Kurum listesi al
+            // Kurum listesi al
             ApiResponse<KurumUrlVer> response = await GetKurumListeAsync("");
             if (response.SONUC_KODU == "1" && response.SONUC_LISTE != null)
             {
@@ -269,7 +269,7 @@ public partial class LoginPage : ContentPage
     {
         try
         {
-            // 1. Token al
+            // Token al
             var tokenResult = await GetTokenAsync(true);
 
             if (tokenResult == null || string.IsNullOrEmpty(BirlikToken))
@@ -277,7 +277,7 @@ public partial class LoginPage : ContentPage
                 await DisplayAlert("Hata", "Token alınamadı.", "Tamam");
                 return;
             }
-            // 2. Kurum listesi al
+            // Kurum listesi al
             var kurumResponse = await GetKurumListeAsync("");
 
             if (kurumResponse == null)
