@@ -134,7 +134,7 @@ namespace Webview
 
                 var options = new Android.Graphics.BitmapFactory.Options { InJustDecodeBounds = true };
 
-                using (Android.Graphics.Bitmap bitmapOptions = Android.Graphics.BitmapFactory.DecodeFile(cachename, options)) { };
+                using (Android.Graphics.Bitmap boundsOnly = Android.Graphics.BitmapFactory.DecodeFile(cachename, options)) { };
 
                 float imageHeight = options.OutHeight;
                 float imageWidth = options.OutWidth;
@@ -228,7 +228,6 @@ namespace Webview
             window.DecorView.SystemUiVisibility = (Android.Views.StatusBarVisibility)(
                 Android.Views.SystemUiFlags.LayoutStable |
                 Android.Views.SystemUiFlags.LayoutHideNavigation |     // Navigation çubuğunu gizle
-                Android.Views.SystemUiFlags.LayoutFullscreen |
                 Android.Views.SystemUiFlags.LayoutFullscreen |
                 Android.Views.SystemUiFlags.HideNavigation |           // Tam gizleme bayrağı
                 Android.Views.SystemUiFlags.Fullscreen |
